@@ -3,13 +3,6 @@ using System.Diagnostics;
 
 namespace App.Services.Ofd;
 
-public interface ILicenseHolder
-{
-    bool HasLicense();
-    DateTime? GetActiveTo();
-}
-
-
 public class LicenseHolder : ILicenseHolder
 {
     private LicenseInfo? _license;

@@ -6,11 +6,13 @@ namespace App.Services.Ofd;
 public class OfdClient
 {
     private readonly IHttpClientFactory _httpClientFactory;
+    private readonly IConfiguration _configuration;
     private static readonly ILogger Log = Serilog.Log.ForContext<OfdClient>();
 
-    public OfdClient(IHttpClientFactory httpClientFactory)
+    public OfdClient(IHttpClientFactory httpClientFactory, IConfiguration configuration)
     {
         _httpClientFactory = httpClientFactory;
+        _configuration = configuration;
     }
 
     public async Task<OfdDocumentRsp> Send(OfdDocumentRq rq)
@@ -40,7 +42,7 @@ public class OfdClient
     private HttpClient CreateClient()
     {
         var http = _httpClientFactory.CreateClient();
-        http.BaseAddress = new Uri("https://ofd.vendor.example/");
+        http.BaseAddress = new Uri(_configuration["OfdUrl"]!);
         http.Timeout = TimeSpan.FromSeconds(90);
         return http;
     }

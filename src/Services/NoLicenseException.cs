@@ -1,0 +1,9 @@
+namespace App.Services;
+
+public class NoLicenseException : Exception
+{
+    public NoLicenseException()
+        : base("Отсутствует лицензия")
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace App.Services;
+
+public class OnlineEmergencyModeException : Exception
+{
+    public OnlineEmergencyModeException()
+        : base("Аварийный режим")
+    {
+    }
+}
