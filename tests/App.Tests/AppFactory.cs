@@ -1,9 +1,15 @@
+using System.Collections.Concurrent;
 using System.Net;
+using System.Runtime.CompilerServices;
 using App.Database;
+using App.Middleware;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 
 namespace App.Tests;
 
@@ -18,7 +24,19 @@ public class AppFactory : WebApplicationFactory<Program>
     public AppFactory()
     {
         File.Delete(Path.Combine(AppConstants.DataFolder, "settings.json"));
+
+        // The request logger takes its logger once, in a static field: it gets one that the tests
+        // read before Program sets its own.
+        Log.Logger = new LoggerConfiguration().MinimumLevel.Debug().WriteTo.Sink(new Collector(RequestLog)).CreateLogger();
+        RuntimeHelpers.RunClassConstructor(typeof(RequestLoggerMiddleware).TypeHandle);
     }
+
+    public ConcurrentQueue<LogEvent> RequestLog { get; } = new();
+
+    /// <summary>
+    /// The paths of the program's calls to the vendor's server.
+    /// </summary>
+    public ConcurrentQueue<string> OfdRequests { get; } = new();
 
     /// <summary>
     /// Answers the program's calls to the vendor's server; by default it refuses, as the real one does.
@@ -50,7 +68,15 @@ public class AppFactory : WebApplicationFactory<Program>
         public HttpClient CreateClient(string name) => new(this, false);
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            => factory.OfdHandler(request);
+        {
+            factory.OfdRequests.Enqueue(request.RequestUri!.AbsolutePath);
+            return factory.OfdHandler(request);
+        }
+    }
+
+    private class Collector(ConcurrentQueue<LogEvent> events) : ILogEventSink
+    {
+        public void Emit(LogEvent logEvent) => events.Enqueue(logEvent);
     }
 }
 

@@ -16,6 +16,10 @@ using ILogger = Serilog.ILogger;
 
 namespace App.Controllers.BarcodeGroups;
 
+/// <summary>
+/// Kept out of the Swagger description, as these actions return pages.
+/// </summary>
+[ApiExplorerSettings(IgnoreApi = true)]
 [Route("barcode-groups")]
 public class BarcodeGroupsController : Controller
 {
