@@ -22,9 +22,12 @@ public class PageTests(AppFactory factory)
     /// <summary>
     /// Takes the antiforgery token from the form page, as a browser does, and posts the fields.
     /// </summary>
+    private async Task<string> Token(string formUrl) =>
+        Regex.Match(await GetPage(formUrl), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
     private async Task<HttpResponseMessage> PostForm(string formUrl, string url, params (string Name, string Value)[] fields)
     {
-        var token = Regex.Match(await GetPage(formUrl), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var token = await Token(formUrl);
         var content = new FormUrlEncodedContent(fields
             .Select(x => new KeyValuePair<string, string>(x.Name, x.Value))
             .Append(new("__RequestVerificationToken", token)));
@@ -33,10 +36,9 @@ public class PageTests(AppFactory factory)
 
     private async Task<HttpResponseMessage> Import(string csv, bool clear, bool replace)
     {
-        var token = Regex.Match(await GetPage("/barcode-groups"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         var content = new MultipartFormDataContent
         {
-            { new StringContent(token), "__RequestVerificationToken" },
+            { new StringContent(await Token("/barcode-groups")), "__RequestVerificationToken" },
             { new StringContent(clear.ToString()), "ClearDatabase" },
             { new StringContent(replace.ToString()), "ReplaceExisting" },
             { new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(csv)), "File", "groups.csv" }
