@@ -104,6 +104,8 @@ public class RequestLoggerMiddleware
         finally
         {
             sw.Stop();
+            // Restored for anything upstream, such as an error handler writing its own answer.
+            context.Response.Body = originalBodyStream;
 
             if (logRequestBody)
             {
@@ -130,7 +132,7 @@ public class RequestLoggerMiddleware
                         requestHeaders,
                         body,
                         context.Response.StatusCode,
-                        context.Response.StatusCode,
+                        ((HttpStatusCode)context.Response.StatusCode).ToString(),
                         sw.ElapsedMilliseconds,
                         response);
                 }

@@ -64,17 +64,20 @@ public class OfdTests(AppFactory factory) : IDisposable
             return Answer(json, true, [7, 8, 9]);
         };
 
-        using var client = new TcpClient();
-        for (var i = 0; !client.Connected; i++)
+        // Another register keeps its connection open and sends nothing; this one is still served.
+        using var idle = new TcpClient();
+        for (var i = 0; !idle.Connected; i++)
         {
-            try { await client.ConnectAsync(IPAddress.Loopback, App.AppConstants.OfdServicePort); }
+            try { await idle.ConnectAsync(IPAddress.Loopback, App.AppConstants.OfdServicePort); }
             catch (SocketException) when (i < 50) { await Task.Delay(100); }
         }
+        using var client = new TcpClient();
+        await client.ConnectAsync(IPAddress.Loopback, App.AppConstants.OfdServicePort);
         var stream = client.GetStream();
         await stream.WriteAsync(header.Concat(container).ToArray());
 
         var answer = new byte[3];
-        await stream.ReadExactlyAsync(answer);
+        await stream.ReadExactlyAsync(answer, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
         Assert.Equal([7, 8, 9], answer);
         Assert.Equal(header, forwarded!.Header);
         Assert.Equal(container, forwarded.Container);

@@ -24,18 +24,21 @@ public class HalService
     }
     public string GetWindowsDeviceId()
     {
-        var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
+        using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
         StringBuilder baseStr = new();
-        foreach (ManagementObject obj in searcher.Get())
+        using var boards = searcher.Get();
+        foreach (ManagementObject obj in boards)
         {
             baseStr.Append(obj["Manufacturer"]);
             baseStr.Append(obj["Product"]);
             baseStr.Append(obj["Version"]);
             baseStr.Append(obj["SerialNumber"]);
+            obj.Dispose();
         }
 
-        searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-        foreach (ManagementObject obj in searcher.Get())
+        using var processorSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
+        using var processors = processorSearcher.Get();
+        foreach (ManagementObject obj in processors)
         {
             baseStr.Append(obj["Manufacturer"]);
             baseStr.Append(obj["NumberOfCores"]);
@@ -43,6 +46,7 @@ public class HalService
             baseStr.Append(obj["MaxClockSpeed"]);
             baseStr.Append(obj["ProcessorId"]);
             baseStr.Append(obj["SocketDesignation"]);
+            obj.Dispose();
         }
 
         return baseStr.ToString();

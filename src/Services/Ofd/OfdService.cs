@@ -48,7 +48,8 @@ public class OfdService
             while (!stopToken.IsCancellationRequested)
             {
                 var client = await listener.AcceptTcpClientAsync(stopToken);
-                await HandleIncomingConnection(client, stopToken);
+                // Not awaited: each register keeps its own connection while others are accepted.
+                _ = HandleIncomingConnection(client, stopToken);
             }
         }
         catch (OperationCanceledException)
