@@ -130,6 +130,16 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
+    public async Task CodesCheckThatFailsStillGetsTheErrorHandlersAnswerThroughTheRequestLog()
+    {
+        // A null code fails in the catalogue lookup; the development error page answers it.
+        var response = await _client.PostAsJsonAsync("/api/v1/codes/check", new { codes = new string?[] { null }, client_info = ClientInfo });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Contains("ArgumentNullException", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task CodesCheckNeedsALicence()
     {
         _license.SetLicense(null);

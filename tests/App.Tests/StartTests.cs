@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Json;
 using App.Database;
 using App.Database.Migrations.Framework;
 using App.Services.Ofd;
@@ -71,25 +70,5 @@ public class StartTests(AppFactory factory)
         Assert.Contains("kkt-5", api);
         Assert.Contains("Отсутствует лицензия", api);
         Assert.DoesNotContain("X-Register", Logged("/marks/errors")[0]);
-    }
-
-    [Fact]
-    public async Task AnApiRequestThatFailsStillGetsTheErrorHandlersAnswer()
-    {
-        var license = factory.Services.GetRequiredService<LicenseHolder>();
-        license.SetLicense(new LicenseInfo("9999078900012345", 3600));
-        try
-        {
-            // A null code fails in the catalogue lookup; the development error page answers it.
-            var response = await factory.CreateClient().PostAsJsonAsync("/api/v1/codes/check",
-                new { codes = new string?[] { null }, client_info = new { name = "n", version = "1", id = "1", token = "t" } });
-
-            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.Contains("ArgumentNullException", await response.Content.ReadAsStringAsync());
-        }
-        finally
-        {
-            license.SetLicense(null);
-        }
     }
 }
