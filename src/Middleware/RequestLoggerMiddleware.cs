@@ -119,7 +119,7 @@ public class RequestLoggerMiddleware
                         context.Request.Path,
                         requestHeaders,
                         body,
-                        500,
+                        StatusCodes.Status500InternalServerError,
                         nameof(HttpStatusCode.InternalServerError),
                         sw.ElapsedMilliseconds,
                         response);

@@ -74,7 +74,7 @@ public class ApiV1Controller : ControllerBase
     {
         var response = new ErrorResponse
         {
-            code = 400,
+            code = StatusCodes.Status400BadRequest,
             message = message,
             details = Array.Empty<string>()
         };
@@ -86,7 +86,7 @@ public class ApiV1Controller : ControllerBase
     {
         var response = new ErrorResponse
         {
-            code = 400,
+            code = StatusCodes.Status400BadRequest,
             message = "Ошибка в данных запроса",
             details = GetErrors(ModelState).ToArray()
         };

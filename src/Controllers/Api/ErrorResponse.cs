@@ -8,7 +8,7 @@ public class ErrorResponse
     public static ErrorResponse Emergency()
         => new ()
         {
-            code = 203,
+            code = StatusCodes.Status203NonAuthoritative,
             message = "Аварийный режим",
             details = Array.Empty<string>()
         };
@@ -24,7 +24,7 @@ public class ErrorResponse
     public static ErrorResponse NoLicense()
         => new ()
         {
-            code = 403,
+            code = StatusCodes.Status403Forbidden,
             message = "Отсутствует лицензия",
             details = Array.Empty<string>()
         };

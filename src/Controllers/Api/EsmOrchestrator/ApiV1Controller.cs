@@ -61,7 +61,7 @@ public class ApiV1Controller : ControllerBase
     {
         var errorResponse = new ErrorResponse
         {
-            code = 400,
+            code = StatusCodes.Status400BadRequest,
             message = message,
             details = Array.Empty<string>()
         };
@@ -73,7 +73,7 @@ public class ApiV1Controller : ControllerBase
     {
         var errorResponse = new ErrorResponse
         {
-            code = 400,
+            code = StatusCodes.Status400BadRequest,
             message = "Ошибка в данных запроса",
             details = GetErrors(ModelState).ToArray()
 
