@@ -52,7 +52,7 @@ public class BarcodesImporter
             if (string.IsNullOrWhiteSpace(line))
                 continue;
 
-            if (!TryParse(line, lineNumber, out var tuple))
+            if (!TryParse(line, lineNumber, out var parsedLine))
             {
                 throw new ApplicationException(
                     $"Не удалось разобрать данные на {lineNumber} строке: некорректный формат");
@@ -60,21 +60,21 @@ public class BarcodesImporter
 
             // Rows with a group not defined in BarcodeGroupCode or with non-digit barcodes are
             // skipped with a debug log rather than failing the import.
-            if (tuple.IsUnknownGroup())
+            if (parsedLine.IsUnknownGroup())
             {
-                Log.Debug("ШК {Gtin} на строке {LineNumber} имеет неизвестную группу {GroupId}", tuple.Gtin, lineNumber,
-                    tuple.GroupId);
+                Log.Debug("ШК {Gtin} на строке {LineNumber} имеет неизвестную группу {GroupId}", parsedLine.Gtin, lineNumber,
+                    parsedLine.GroupId);
                 continue;
             }
 
-            if (!BarcodeValidator.IsAllDigits(tuple.Gtin))
+            if (!BarcodeValidator.IsAllDigits(parsedLine.Gtin))
             {
                 Log.Debug("ШК {Gtin} на строке {LineNumber} имеет некорректный формат, должен состоять только из цифр",
-                    tuple.Gtin, lineNumber);
+                    parsedLine.Gtin, lineNumber);
                 continue;
             }
 
-            batch.Add(tuple);
+            batch.Add(parsedLine);
 
             // Flushing at exactly ImportBatchSize keeps the IN query and the change tracker
             // bounded; the remainder is flushed after the loop.
@@ -111,26 +111,26 @@ public class BarcodesImporter
         int lineNumber,
         out LineToProcess result)
     {
-        string[] arr = line.Split(",", StringSplitOptions.TrimEntries);
-        if (arr.Length < 2)
+        string[] fields = line.Split(",", StringSplitOptions.TrimEntries);
+        if (fields.Length < 2)
         {
             result = new LineToProcess("", 0, lineNumber);
             return false;
         }
 
-        if (arr[0].Length > 13)
+        if (fields[0].Length > 13)
         {
             result = new LineToProcess("", 0, lineNumber);
             return false;
         }
 
-        if (!int.TryParse(arr[1], out int groupId))
+        if (!int.TryParse(fields[1], out int groupId))
         {
             result = new LineToProcess("", 0, lineNumber);
             return false;
         }
 
-        result = new(arr[0], groupId, lineNumber);
+        result = new(fields[0], groupId, lineNumber);
         return true;
     }
 

@@ -9,17 +9,17 @@ public record AddressInfo(string Address, string Name, string Description);
 
 public class OfdService
 {
-    private readonly FsDocumentProcessor _db;
+    private readonly FsDocumentProcessor _documentProcessor;
     private readonly ILogger log = Log.Logger.ForContext<OfdService>();
 
-    public OfdService(FsDocumentProcessor db)
+    public OfdService(FsDocumentProcessor documentProcessor)
     {
-        _db = db;
+        _documentProcessor = documentProcessor;
     }
 
     public IReadOnlyList<AddressInfo> GetAddressList()
     {
-        var r = NetworkInterface.GetAllNetworkInterfaces()
+        var addresses = NetworkInterface.GetAllNetworkInterfaces()
             .Where(ni => ni.OperationalStatus == OperationalStatus.Up)
             .SelectMany(ni => ni.GetIPProperties().UnicastAddresses.Select(ua => new { Address = ua.Address, Name = ni.Name, Description = ni.Description }))
             .Where(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
@@ -28,7 +28,7 @@ public class OfdService
 
         var list = new List<AddressInfo>();
         list.AddRange(
-            r.Select(x => new AddressInfo($"{x.Address}:{AppConstants.OfdServicePort}", x.Name, x.Description))
+            addresses.Select(x => new AddressInfo($"{x.Address}:{AppConstants.OfdServicePort}", x.Name, x.Description))
             );
 
         return list;
@@ -74,7 +74,7 @@ public class OfdService
             for(;;)
             { 
                 var (msgSessionRaw, msgContainerRaw) = await UnpackIncomingMessage(connection, stopToken);           
-                var responseData = await _db.Process(msgSessionRaw, msgContainerRaw);
+                var responseData = await _documentProcessor.Process(msgSessionRaw, msgContainerRaw);
                 await connection.Send(responseData, stopToken);
             }
         }
@@ -96,9 +96,9 @@ public class OfdService
 
     private static async Task<(byte[], byte[])> UnpackIncomingMessage(TcpConnection connection, CancellationToken stopToken)
     {
-        var session_raw = await connection.Read(SessionHeader.Size, stopToken);
-        var session = SessionHeader.Unpack(session_raw);
+        var sessionRaw = await connection.Read(SessionHeader.Size, stopToken);
+        var session = SessionHeader.Unpack(sessionRaw);
         var data = await connection.Read(session.Length, stopToken);
-        return (session_raw, data);
+        return (sessionRaw, data);
     }
 }
