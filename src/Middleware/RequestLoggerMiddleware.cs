@@ -177,8 +177,7 @@ public class RequestLoggerMiddleware
     {
         responseBody.Seek(0, SeekOrigin.Begin);
         // leaveOpen true keeps responseBody usable for the copy back to the client.
-        var result = await new StreamReader(responseBody, Encoding.UTF8, false, 1024, true).ReadToEndAsync();
-        return result;
+        return await new StreamReader(responseBody, Encoding.UTF8, false, 1024, true).ReadToEndAsync();
     }
 
     /// <summary>

@@ -99,10 +99,9 @@ public class ApiV3Controller : ControllerBase
     /// </summary>
     private static IEnumerable<string> GetErrors(ModelStateDictionary source)
     {
-        foreach (var srcPair in source)
+        foreach (var entry in source)
         {
-            var arraySet = srcPair.Value;
-            foreach (var error in arraySet.Errors)
+            foreach (var error in entry.Value.Errors)
             {
                 yield return (error.ErrorMessage + " " + error.Exception?.Message).Trim();
             }

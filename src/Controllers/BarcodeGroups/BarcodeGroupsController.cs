@@ -58,22 +58,20 @@ public class BarcodeGroupsController : Controller
     {
         // A null filter matches every row. An empty string also matches every row, because
         // Contains("") is true.
-        var total = await db.BarcodeGroups
+        return await db.BarcodeGroups
             .Where(x => gtin == null || x.Gtin.Contains(gtin))
             .CountAsync();
-        return total;
     }
 
     private static async Task<IReadOnlyList<BarcodeGroupViewModel>> GetItems(App.Database.MainDbContext db, string? gtin, int skipCount)
     {
-        var items = await db.BarcodeGroups
+        return await db.BarcodeGroups
             .Where(x => gtin == null || x.Gtin.Contains(gtin))
             .OrderBy(b => b.Gtin)
             .Select(b => ToViewModel(b))
             .Skip(skipCount)
             .Take(PageSize)
             .ToArrayAsync();
-        return items;
     }
 
     [HttpGet("rows")]

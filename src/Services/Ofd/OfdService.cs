@@ -26,12 +26,9 @@ public class OfdService
             .OrderByDescending(x => IPAddress.IsLoopback(x.Address))
             .ThenBy(x => x.Address.ToString()); // Sort by IP Address
 
-        var list = new List<AddressInfo>();
-        list.AddRange(
-            addresses.Select(x => new AddressInfo($"{x.Address}:{AppConstants.OfdServicePort}", x.Name, x.Description))
-            );
-
-        return list;
+        return addresses
+            .Select(x => new AddressInfo($"{x.Address}:{AppConstants.OfdServicePort}", x.Name, x.Description))
+            .ToList();
     }
 
     public async Task Start(CancellationToken stopToken)

@@ -247,8 +247,7 @@ public class PredefinedItemCodesRepository
     /// </summary>
     private PredefinedItemCode Load(int id, string name, string codeBase64)
     {
-        var type = PredefinedItemCodeType.Online;
-        return new PredefinedItemCode(id, type, name, codeBase64, $"{id}.png", LoadFromFile($"{id}.json"));
+        return new PredefinedItemCode(id, PredefinedItemCodeType.Online, name, codeBase64, $"{id}.png", LoadFromFile($"{id}.json"));
     }
 
     /// <summary>

@@ -88,12 +88,10 @@ public class ApiV1Controller : ControllerBase
     /// </summary>
     static IEnumerable<string> GetErrors(ModelStateDictionary source)
     {
-        var query =
+        return
             from item in source
             from error in item.Value.Errors
             select (error.ErrorMessage + " " + error.Exception?.Message).Trim();
-
-        return query;
     }
 
 }
